@@ -14,7 +14,6 @@ namespace MechanoidMilk.Tests
 {
     public abstract class LoadedMod
     {
-        /// <summary>All that the game and the mod print.</summary>
         protected static readonly StringWriter Output = new StringWriter();
 
         protected readonly Map map = new Map();

@@ -69,19 +69,16 @@ namespace RimWorld
         public WorkGiver_Scanner Worker => worker ??= (WorkGiver_Scanner)Activator.CreateInstance(giverClass);
     }
 
-    /// <summary>
-    /// A work giver that scans things for work; the default members offer none.
-    /// </summary>
     public abstract class WorkGiver_Scanner
     {
-        public virtual PathEndMode PathEndMode => PathEndMode.OnCell;
+        public abstract PathEndMode PathEndMode { get; }
 
-        public virtual Verse.ThingRequest PotentialWorkThingRequest => Verse.ThingRequest.ForGroup(Verse.ThingRequestGroup.Undefined);
+        public abstract Verse.ThingRequest PotentialWorkThingRequest { get; }
 
-        public virtual IEnumerable<Verse.Thing> PotentialWorkThingsGlobal(Verse.Pawn pawn) => null;
+        public abstract IEnumerable<Verse.Thing> PotentialWorkThingsGlobal(Verse.Pawn pawn);
 
-        public virtual bool HasJobOnThing(Verse.Pawn pawn, Verse.Thing t, bool forced = false) => false;
+        public abstract bool HasJobOnThing(Verse.Pawn pawn, Verse.Thing t, bool forced = false);
 
-        public virtual Job JobOnThing(Verse.Pawn pawn, Verse.Thing t, bool forced = false) => null;
+        public abstract Job JobOnThing(Verse.Pawn pawn, Verse.Thing t, bool forced = false);
     }
 }

@@ -35,10 +35,7 @@ namespace Verse
         public readonly TickManager tickManager = new TickManager();
         public readonly List<GameComponent> components;
 
-        /// <summary>
-        /// Makes one of every GameComponent class of the loaded mods through its (Game) constructor,
-        /// and becomes the current game.
-        /// </summary>
+        /// <summary>Makes every GameComponent of the loaded mods and becomes the current game.</summary>
         public Game()
         {
             components = LoadedModManager.AllTypes.Where(type => type.IsSubclassOf(typeof(GameComponent)) && !type.IsAbstract)
@@ -88,10 +85,7 @@ namespace Verse
 
     public static class Scribe_Collections
     {
-        /// <summary>
-        /// Saving writes each pair as a key and a value; loading reads them back, and a label the
-        /// save lacks gives null.
-        /// </summary>
+        /// <summary>Saving writes the pairs; loading reads them, and null where the save lacks them.</summary>
         public static void Look<K, V>(ref Dictionary<K, V> dict, string label, LookMode keyLookMode, LookMode valueLookMode)
         {
             if (Scribe.saving)

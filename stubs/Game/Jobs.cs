@@ -9,7 +9,6 @@ using System.Linq;
 
 namespace Verse.AI
 {
-    /// <summary>The stand-in's jobs have one target, A.</summary>
     public enum TargetIndex
     {
         A
@@ -17,7 +16,6 @@ namespace Verse.AI
 
     public enum PathEndMode
     {
-        OnCell,
         Touch
     }
 
@@ -41,7 +39,6 @@ namespace Verse.AI
     public class Toil
     {
         public Pawn actor;
-        public string debugName;
         public ToilCompleteMode defaultCompleteMode;
         public int defaultDuration;
         public bool handlingFacing;
@@ -50,7 +47,7 @@ namespace Verse.AI
 
     public static class ToilMaker
     {
-        public static Toil MakeToil(string debugName) => new Toil { debugName = debugName };
+        public static Toil MakeToil(string debugName) => new Toil();
     }
 
     public static class Toils_Goto
@@ -82,7 +79,6 @@ namespace Verse.AI
 
         public void AddFailCondition(Func<bool> condition) => failConditions.Add(condition);
 
-        /// <summary>Runs the toils in order; false when a fail condition ended the job.</summary>
         internal bool RunToils()
         {
             foreach (var toil in MakeNewToils())
@@ -119,7 +115,6 @@ namespace Verse.AI
 
     public static class ToilEffects
     {
-        /// <summary>The bar is drawn by the renderer; the toil is returned as it is.</summary>
         public static Toil WithProgressBarToilDelay(this Toil toil, TargetIndex ind) => toil;
     }
 

@@ -27,7 +27,6 @@ namespace Verse
 
     public static class Translator
     {
-        /// <summary>The Keyed text of every loaded mod, by key.</summary>
         public static readonly Dictionary<string, string> keyed = new Dictionary<string, string>();
 
         /// <summary>The key itself stands where no mod has text for it.</summary>
@@ -91,7 +90,6 @@ namespace Verse
         public static readonly List<ModContentPack> RunningMods = new List<ModContentPack>();
         public static readonly List<Mod> ModHandles = new List<Mod>();
 
-        /// <summary>The game's own types and every loaded mod's.</summary>
         public static IEnumerable<Type> AllTypes =>
             RunningMods.SelectMany(pack => pack.assemblies).Prepend(typeof(Def).Assembly).SelectMany(assembly => assembly.GetTypes());
 
@@ -150,6 +148,5 @@ namespace Verse
 
 namespace UnityEngine
 {
-    /// <summary>A screen area; nothing is drawn here, so it holds nothing.</summary>
     public struct Rect { }
 }

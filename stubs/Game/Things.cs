@@ -22,7 +22,6 @@ namespace Verse
             this.z = z;
         }
 
-        public override string ToString() => $"({x}, {y}, {z})";
     }
 
     public class Thing
@@ -37,7 +36,6 @@ namespace Verse
 
         public bool Spawned => Map != null;
 
-        /// <summary>Takes the thing off its map, as when it leaves or is carried off.</summary>
         public void DeSpawn()
         {
             Map.things.Remove(this);
@@ -50,7 +48,6 @@ namespace Verse
         public bool Dead;
         public bool Downed;
         public Faction Faction;
-        /// <summary>Set for a colonist who can command mechanoids.</summary>
         public Pawn_MechanitorTracker mechanitor;
         public Pawn_RotationTracker rotationTracker = new Pawn_RotationTracker();
         public Job CurJob;
@@ -61,22 +58,17 @@ namespace Verse
         [MethodImpl(MethodImplOptions.NoInlining)]
         public virtual string GetInspectString() => def.label;
 
-        /// <summary>
-        /// The first job any WorkGiverDef's giver has for this pawn on a thing it scans, or null.
-        /// </summary>
+        /// <summary>The first job any WorkGiverDef's giver has for this pawn, or null.</summary>
         public Job FindWork()
         {
             foreach (var giver in DefDatabase<WorkGiverDef>.AllDefs.Select(giverDef => giverDef.Worker))
-                foreach (var thing in giver.PotentialWorkThingsGlobal(this) ?? Enumerable.Empty<Thing>())
+                foreach (var thing in giver.PotentialWorkThingsGlobal(this))
                     if (giver.HasJobOnThing(this, thing))
                         return giver.JobOnThing(this, thing);
             return null;
         }
 
-        /// <summary>
-        /// Runs a job to its end: the driver makes its reservations, then its toils run in order.
-        /// False when the reservations or a fail condition ended it early. Its claims are released.
-        /// </summary>
+        /// <summary>Runs a job to its end and releases its claims; false when it ended early.</summary>
         public bool StartJob(Job job)
         {
             var driver = (JobDriver)Activator.CreateInstance(job.def.driverClass);
@@ -93,14 +85,12 @@ namespace Verse
 
     public class Pawn_RotationTracker
     {
-        /// <summary>Facing only turns how the pawn is drawn, which is the renderer's.</summary>
         public void FaceTarget(Thing target) { }
     }
 
     public class Map
     {
         public readonly List<Thing> things = new List<Thing>();
-        /// <summary>Which pawn has claimed each thing; one claimant a thing.</summary>
         public readonly Dictionary<Thing, Pawn> reservations = new Dictionary<Thing, Pawn>();
         public readonly MapPawns mapPawns;
 
@@ -124,13 +114,11 @@ namespace Verse
 
     public enum ThingPlaceMode
     {
-        Direct,
         Near
     }
 
     public enum ThingRequestGroup
     {
-        Undefined,
         Pawn
     }
 
@@ -159,11 +147,9 @@ namespace Verse
 
     public static class GenPlace
     {
-        /// <summary>Near puts the thing on the cell beside the center; Direct on the center.</summary>
         public static bool TryPlaceThing(Thing thing, IntVec3 center, Map map, ThingPlaceMode mode)
         {
-            int offset = mode == ThingPlaceMode.Near ? 1 : 0;
-            GenSpawn.Spawn(thing, new IntVec3(center.x + offset, center.y, center.z), map);
+            GenSpawn.Spawn(thing, new IntVec3(center.x + 1, center.y, center.z), map);
             return true;
         }
     }
