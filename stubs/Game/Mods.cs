@@ -104,11 +104,12 @@ namespace Verse
             foreach (var pack in packs)
                 foreach (var type in pack.assemblies.SelectMany(assembly => assembly.GetTypes()).Where(type => type.IsSubclassOf(typeof(Mod))))
                     ModHandles.Add((Mod)Activator.CreateInstance(type, pack));
+            var defTypes = AllTypes.Where(type => type.IsSubclassOf(typeof(Def))).ToList();
             foreach (var pack in packs)
                 foreach (var element in Files(pack, "Defs", "*.xml").SelectMany(file => XElement.Load(file).Elements()))
                 {
                     // The element's name picks the Def class; one the game does not know is skipped.
-                    var defType = AllTypes.FirstOrDefault(type => type.Name == element.Name.LocalName && type.IsSubclassOf(typeof(Def)));
+                    var defType = defTypes.FirstOrDefault(type => type.Name == element.Name.LocalName);
                     if (defType != null)
                         typeof(DefDatabase<>).MakeGenericType(defType).GetMethod("Add").Invoke(null, new[] { Fill(Activator.CreateInstance(defType), element) });
                 }

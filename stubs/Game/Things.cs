@@ -21,7 +21,6 @@ namespace Verse
             this.y = y;
             this.z = z;
         }
-
     }
 
     public class Thing
