@@ -60,7 +60,7 @@ namespace MechanoidMilk
                 float progress = tracker.GetMilkProgress(__instance);
                 // The remaining fraction of the interval is converted to days at 60000 ticks per
                 // day; progress 0.4 with 300000 ticks gives 0.6 × 5 = 3.0.
-                float daysLeft = (1f - progress) * (entry.intervalTicks / 60000f);
+                float daysLeft = System.Math.Max(0f, (1f - progress) * (entry.intervalTicks / 60000f));
                 sb.AppendLine();
                 sb.Append("MechMilk_NextMilking".Translate(daysLeft.ToString("F1")));
             }

@@ -41,6 +41,9 @@ namespace MechanoidMilk.Tests
             Tracker.RecordMilking(unit);
             Find.TickManager.TicksGame += 120000;
             Assert.Equal("Magellan" + Environment.NewLine + "Next milking in 3.0 days", unit.GetInspectString());
+            Find.TickManager.TicksGame += 300000;
+            unit.Downed = true;
+            Assert.Equal("Magellan" + Environment.NewLine + "Next milking in 0.0 days", unit.GetInspectString());
             Assert.Equal("Magellan", stranger.GetInspectString());
             Assert.Equal("human", mechanitor.GetInspectString());
         }
